@@ -1,0 +1,65 @@
+using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
+
+namespace Intel.SBA.Utils
+{
+    /// <summary>
+    /// Wraps user-input timing calls from User32.
+    /// </summary>
+    public class Win32
+    {
+        /// <summary>
+        /// Returns the elapsed time in milliseconds since the last
+        /// input event.
+        /// </summary>
+        public static uint GetIdleTime()
+        {
+            // Create a structure to pass to the API function:
+            var lastInput = new LASTINPUTINFO();
+            // Initialize the structure: 
+            lastInput.CbSize = (uint)Marshal.SizeOf(lastInput);
+            // Pass the structure to the method:
+            NativeMethods.GetLastInputInfo(ref lastInput);
+            // Return the number of ticks since the last input:
+            return (uint)Environment.TickCount - lastInput.DwTime;
+        }
+
+        /// <summary>
+        /// Returns the elapsed time in milliseconds
+        /// since Windows started.
+        /// </summary>
+        public static long GetTickCount()
+        {
+            // The value is signed, so after about 24.8 days of uptime it is negative, and that
+            // sign carries through into the long.
+            return Environment.TickCount;
+        }
+
+        /// <summary>
+        /// Returns the tick value that corresponds
+        /// to the most recent keyboard or mouse input.
+        /// </summary>
+        public static long GetLastInputTime()
+        {
+            LASTINPUTINFO lastInput = new LASTINPUTINFO();
+            lastInput.CbSize = (uint)Marshal.SizeOf(lastInput);
+            // Unlike GetIdleTime, a failed call throws here, using the Win32 error code as the
+            // message.
+            if (!NativeMethods.GetLastInputInfo(ref lastInput))
+            {
+                throw new Exception(Marshal.GetLastWin32Error().ToString(CultureInfo.InvariantCulture));
+            }
+            return lastInput.DwTime;
+        }
+
+        static class NativeMethods
+        {
+            [DllImport("User32.dll")]
+            internal static extern bool LockWorkStation();
+
+            [DllImport("User32.dll")]
+            internal extern static bool GetLastInputInfo(ref LASTINPUTINFO plii);
+        }
+    }
+}
