@@ -46,7 +46,7 @@ namespace Intel.SBA.Utils
             // created.
             if (!NetworkInterface.GetIsNetworkAvailable())
             {
-                return (int)eStatus.NO_INTERNET;
+                return (int)CommandStatus.NoAvailableConnection;
                 
             }
             return InitUpdate(out sessionId, SetEvent);
@@ -59,9 +59,9 @@ namespace Intel.SBA.Utils
         public Int32 GetUpdateStatus(IntPtr sessionId, out SbaUpdateStatus updateStatus)
         {
             updateStatus = SbaUpdateStatus.NoUpdateAvaliable;
-            Int32 status = (Int32)eStatus.FAILURE;
+            Int32 status = (Int32)CommandStatus.Error;
             Int32 updateStatus1 = 0;
-            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, IntPtr.Zero, out updateStatus1)) != (Int32)eStatus.SUCCESS)
+            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, IntPtr.Zero, out updateStatus1)) != (Int32)CommandStatus.OK)
             {
                 NativeMethods.RMM_CleanupUpdate(sessionId);
             }
@@ -89,13 +89,13 @@ namespace Intel.SBA.Utils
             updateStatus = SbaUpdateStatus.NoUpdateAvaliable;
             Int32 status = InitUpdate(out sessionId, setEvent);
             
-            if (status != (Int32)eStatus.SUCCESS)
+            if (status != (Int32)CommandStatus.OK)
             {
                 return status;
             }
 
             Int32 updateStatus1 = 0;
-            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, System.IntPtr.Zero, out updateStatus1)) != (Int32)eStatus.SUCCESS)
+            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, System.IntPtr.Zero, out updateStatus1)) != (Int32)CommandStatus.OK)
             {
                 NativeMethods.RMM_CleanupUpdate(sessionId);
                 return status;
@@ -107,7 +107,7 @@ namespace Intel.SBA.Utils
             // Cleanup or InstallUpdate later.
             if (updateStatus == SbaUpdateStatus.DownloadInProgress)
             {
-                return (Int32)eStatus.SUCCESS;
+                return (Int32)CommandStatus.OK;
             }
 
             return NativeMethods.RMM_PrepareForInstall(sessionId);
@@ -127,7 +127,7 @@ namespace Intel.SBA.Utils
 
         private Int32 SetEvent(int eventCode, IntPtr statusInformation, uint dwFiles, IntPtr userData)
         {
-            return (Int32)eStatus.SUCCESS;
+            return (Int32)CommandStatus.OK;
         }
 
         private Int32 InitUpdate(out IntPtr sessionId, SetEventCallback setEvent)
@@ -139,7 +139,7 @@ namespace Intel.SBA.Utils
             // returned.
             Int32 status = NativeMethods.RMM_InitUpdate(sbaDomainId, sbaServiceOfferingId, out sessionId);
 
-            if (status != (Int32)eStatus.SUCCESS)
+            if (status != (Int32)CommandStatus.OK)
             {
                 NativeMethods.RMM_CleanupUpdate(sessionId);
 
@@ -149,7 +149,7 @@ namespace Intel.SBA.Utils
             // set event callback to allow reporting of any progress
             status = NativeMethods.RMM_SetEventCallback(sessionId, setEvent, IntPtr.Zero);
 
-            if (status != (Int32)eStatus.SUCCESS)
+            if (status != (Int32)CommandStatus.OK)
             {
                 NativeMethods.RMM_CleanupUpdate(sessionId);
             }

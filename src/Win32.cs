@@ -62,4 +62,15 @@ namespace Intel.SBA.Utils
             internal extern static bool GetLastInputInfo(ref LASTINPUTINFO plii);
         }
     }
+
+    /// <summary>
+    /// The User32 structure that GetLastInputInfo fills: its size in bytes and the tick of the
+    /// last input.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct LASTINPUTINFO
+    {
+        public uint CbSize;
+        public uint DwTime;
+    }
 }
