@@ -20,8 +20,10 @@ mkdir -p "$run"
 for name in $names; do
     grep -q "[[:space:]]$name\$" /etc/hosts || echo "127.0.0.1 $name" >> /etc/hosts
 done
+# Each certificate gets a subject of its own: Mono's store files certificates by subject hash, and its
+# sync drops a replaced certificate's file together with the one that replaces it.
 if [ ! -s "$run/key.pem" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=telemetry.example" \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=telemetry.example $(date +%s%N)" \
         -addext "subjectAltName=$(printf 'DNS:%s,' $names | sed 's/,$//')" \
         -keyout "$run/key.pem" -out "$run/cert.pem" 2>/dev/null
 fi
