@@ -71,13 +71,16 @@ namespace Intel.SBA.Utils
                         }
                         else
                         {
-                            var regValue = (string)localMachineKey.OpenSubKey(tempKeyName).GetValue(fieldName);
-                            // The caller's fieldValue is used as the pattern to match against, and
-                            // on a match it is replaced with the full stored value.
-                            if ((regValue != null) && NameMatch(fieldValue, regValue, checkContainString))
+                            using (RegistryKey subKey = localMachineKey.OpenSubKey(tempKeyName))
                             {
-                                fieldValue = regValue;
-                                return true;
+                                var regValue = (string)subKey.GetValue(fieldName);
+                                // The caller's fieldValue is used as the pattern to match against,
+                                // and on a match it is replaced with the full stored value.
+                                if ((regValue != null) && NameMatch(fieldValue, regValue, checkContainString))
+                                {
+                                    fieldValue = regValue;
+                                    return true;
+                                }
                             }
                         }
                     }
@@ -137,20 +140,20 @@ namespace Intel.SBA.Utils
 
                 string uninstallLocation = HLocalMachinePrefix + (inWow6432Node == true ? RegistryInstallLocation6432Node : RegistryInstallLocation);
                 // Writes UTF-16 text, the encoding .reg files use under this header. An exception
-                // is swallowed and can leave the writer open.
-                StreamWriter regFile = new StreamWriter(@targetPath, false, Encoding.Unicode);
-                regFile.WriteLine(RegEditVersion);
-                regFile.WriteLine();
-                regFile.WriteLine("[" + uninstallLocation + "\\" + ProductGUID + "]");
-
-                foreach (string regItem in regValues)
+                // is swallowed, and the writer is closed on the way out.
+                using (StreamWriter regFile = new StreamWriter(@targetPath, false, Encoding.Unicode))
                 {
-                    // Backslashes are doubled because .reg value strings use them as escape
-                    // characters; for example, C:\A becomes C:\\A.
-                    regFile.WriteLine(regItem.Replace(@"\", @"\\"));
-                }
+                    regFile.WriteLine(RegEditVersion);
+                    regFile.WriteLine();
+                    regFile.WriteLine("[" + uninstallLocation + "\\" + ProductGUID + "]");
 
-                regFile.Close();
+                    foreach (string regItem in regValues)
+                    {
+                        // Backslashes are doubled because .reg value strings use them as escape
+                        // characters; for example, C:\A becomes C:\\A.
+                        regFile.WriteLine(regItem.Replace(@"\", @"\\"));
+                    }
+                }
             }
             catch (Exception)
             {

@@ -32,10 +32,12 @@ namespace Intel.SBA.Utils
         }
 
         /// <summary>
-        /// Dispose does nothing, so impersonation is not restored when the context ends.
+        /// Dispose releases the captured identity; impersonation is not restored when the context
+        /// ends.
         /// </summary>
         public void Dispose()
         {
+            _windowsIdentity.Dispose();
         }
 
         static class NativeMethods

@@ -62,8 +62,11 @@ namespace Intel.SBA.Utils
         }
         public static string GetHashString(string name, int length)
         {
-            MD5 md5 = new MD5CryptoServiceProvider();
-            var data = md5.ComputeHash(Encoding.ASCII.GetBytes(name));
+            byte[] data;
+            using (MD5 md5 = new MD5CryptoServiceProvider())
+            {
+                data = md5.ComputeHash(Encoding.ASCII.GetBytes(name));
+            }
             StringBuilder sBuilder = new StringBuilder(data.Length);
             // Stops at whichever comes first, length/2 bytes or 15 bytes, since the last byte is
             // excluded. So length 8 gives 8 hex characters, while any length over 30 gives 30. An

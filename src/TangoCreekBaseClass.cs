@@ -76,7 +76,7 @@ namespace Intel.SBA.Utils
             ServiceProxyLoadError = 0x5008,
             BadParameter = 0x5009,
             NoAdminRight = 0x500a,
-            SafeModeNotInstalled = 204491,
+            SafeModeNotInstalled = 0x500b,
             DownloadError = 0x500c,
             InstallError = 0x500d,
             Error = -1

@@ -14,7 +14,8 @@ namespace Intel.SBA.Utils
 
         /// <summary>
         /// Sends the licence-acceptance event with hardware details; returns NoAvailableConnection
-        /// without posting when no network interface is up.
+        /// without posting when no network interface is up, and Error when the registry holds no
+        /// device id.
         /// </summary>
         public static int EulaAcceptanceEvent()
         {
@@ -22,6 +23,11 @@ namespace Intel.SBA.Utils
             {
                 SbaLogger.Instance.Warning("No Network avalible. Eula Acceptance was not sent");
                 return (int)CommandStatus.NoAvailableConnection;
+            }
+
+            if (StringUtils.IsTrimmedStringNullOrEmpty(DeviceId))
+            {
+                return (int)CommandStatus.Error;
             }
 
             TangoCreekRequest request = new TangoCreekRequest()
@@ -61,7 +67,7 @@ namespace Intel.SBA.Utils
 
         /// <summary>
         /// Sends the lighter configuration event with only OS and country details; the same
-        /// empty-DeviceId rule applies.
+        /// network and empty-DeviceId rules apply.
         /// </summary>
         public static int ConfigurationNotificationEvent()
         {
@@ -69,6 +75,11 @@ namespace Intel.SBA.Utils
             {
                 SbaLogger.Instance.Warning("No Network avalible. Configuration notification was not sent");
                 return (int)CommandStatus.NoAvailableConnection;
+            }
+
+            if (StringUtils.IsTrimmedStringNullOrEmpty(DeviceId))
+            {
+                return (int)CommandStatus.Error;
             }
 
             TangoCreekRequest request = new TangoCreekRequest()
@@ -112,7 +123,7 @@ namespace Intel.SBA.Utils
                 http.Method = "POST";
 
                 // POST data all at once
-                Byte[] bytes = UTF8Encoding.ASCII.GetBytes(jsonData);
+                Byte[] bytes = Encoding.UTF8.GetBytes(jsonData);
                 // ContentLength must equal the byte count written below, or the request stream
                 // rejects the write or the close.
                 http.ContentLength = bytes.Length;

@@ -33,6 +33,12 @@ namespace Intel.SBA.Utils
 
         public delegate Int32 SetEventCallback(Int32 eventCode, IntPtr statusInformation, uint dwFiles, IntPtr userData);
 
+        /// <summary>
+        /// The event callback handed to the native session, held here so that the garbage
+        /// collector keeps it while native code may call it.
+        /// </summary>
+        private SetEventCallback _setEventCallback;
+
 
 
 
@@ -147,6 +153,7 @@ namespace Intel.SBA.Utils
             }
 
             // set event callback to allow reporting of any progress
+            _setEventCallback = setEvent;
             status = NativeMethods.RMM_SetEventCallback(sessionId, setEvent, IntPtr.Zero);
 
             if (status != (Int32)CommandStatus.OK)

@@ -31,9 +31,9 @@ namespace Intel.SBA.Utils
         /// </summary>
         public static long GetTickCount()
         {
-            // The value is signed, so after about 24.8 days of uptime it is negative, and that
-            // sign carries through into the long.
-            return Environment.TickCount;
+            // Read as unsigned, like the tick of the last input, so it wraps to zero after about
+            // 49.7 days of uptime rather than turning negative after 24.8.
+            return (uint)Environment.TickCount;
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace Intel.SBA.Utils
             [DllImport("User32.dll")]
             internal static extern bool LockWorkStation();
 
-            [DllImport("User32.dll")]
+            [DllImport("User32.dll", SetLastError = true)]
             internal extern static bool GetLastInputInfo(ref LASTINPUTINFO plii);
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -75,6 +76,17 @@ namespace Intel.SBA.Utils.Tests
             Assert.Equal(TestRegistry.DeviceId, (string)request["sessionId"]);
             Assert.Equal(new[] { "OsVersion", "Country", "OsArchitecture" }, ContextData(request).Keys);
             Assert.Equal("-1", ContextData(request)["Country"]);
+        }
+
+        [Fact]
+        public void EventsAreNotSentWithoutADeviceId()
+        {
+            TestRegistry.SetMachineValue(RegistryInterface.SbaRegistryKeyPath, "SBAdeviceId", null);
+            // Forgets the cached device id, as a process that has not read it yet would have none.
+            typeof(TangoCreekUtil).GetField("_deviceId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+            Assert.Equal((int)TangoCreekBaseClass.CommandStatus.Error, TangoCreekUtil.EulaAcceptanceEvent());
+            Assert.Equal((int)TangoCreekBaseClass.CommandStatus.Error, TangoCreekUtil.ConfigurationNotificationEvent());
         }
 
         /// <summary>
