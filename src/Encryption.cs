@@ -23,8 +23,7 @@ namespace Intel.SBA.Utils
                 fs.Close();
             }
 
-            byte[] original = encrypt(password, file, CryptoAction.ActionDecrypt);
-            return original;
+            return encrypt(password, file, CryptoAction.ActionDecrypt);
         }
         public static bool isProfileXMLFileEncrypted(string path)
         {
@@ -40,9 +39,9 @@ namespace Intel.SBA.Utils
             }
             return true;
         }
-        public static void WriteText2EncryptFile(string FilePath, byte[] EncryptedText, SecureString password)
+        public static void WriteText2EncryptFile(string FilePath, byte[] PlainText, SecureString password)
         {
-            byte[] encrypted = encrypt(password, EncryptedText, CryptoAction.ActionEncrypt);
+            byte[] encrypted = encrypt(password, PlainText, CryptoAction.ActionEncrypt);
 
             using (var fs = File.Create(FilePath))
             {
@@ -54,10 +53,9 @@ namespace Intel.SBA.Utils
         private static byte[] GetSha256Hash(SecureString Password)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(SecurityUtils.ConvertToString(Password));
-            using (var shaM = new SHA256Managed())
+            using (var sha256 = new SHA256Managed())
             {
-                byte[] hash = shaM.ComputeHash(bytes);
-                return hash;
+                return sha256.ComputeHash(bytes);
             }
         }
 
@@ -85,7 +83,7 @@ namespace Intel.SBA.Utils
             return iv;
         }
 
-        public static byte[] encrypt(SecureString password, byte[] bytes2Encrypte, CryptoAction cryptoAction)
+        public static byte[] encrypt(SecureString password, byte[] inputBytes, CryptoAction cryptoAction)
         {
             byte[] encrypted;
 
@@ -102,7 +100,7 @@ namespace Intel.SBA.Utils
                     {
                         using (CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndael.CreateEncryptor(key, iv), CryptoStreamMode.Write))
                         {
-                            cryptoStream.Write(bytes2Encrypte, 0, bytes2Encrypte.Length);
+                            cryptoStream.Write(inputBytes, 0, inputBytes.Length);
                         }
 
                     }
@@ -110,7 +108,7 @@ namespace Intel.SBA.Utils
                     {
                         using (CryptoStream cryptoStream = new CryptoStream(memoryStream, rijndael.CreateDecryptor(key, iv), CryptoStreamMode.Write))
                         {
-                            cryptoStream.Write(bytes2Encrypte, 0, bytes2Encrypte.Length);
+                            cryptoStream.Write(inputBytes, 0, inputBytes.Length);
                         }
                     }
 
