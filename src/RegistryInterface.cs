@@ -21,7 +21,7 @@ namespace Intel.SBA.Utils
             {
                 // Opens the key read-only; the caller owns and must dispose the key, and it is
                 // null if the key is missing.
-                return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@SbaRegistryKeyPath);
+                return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(SbaRegistryKeyPath);
             }
         }
 
@@ -29,7 +29,7 @@ namespace Intel.SBA.Utils
         {
             get
             {
-                return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@SbaRegistryKeyPath,true);
+                return Microsoft.Win32.Registry.LocalMachine.OpenSubKey(SbaRegistryKeyPath,true);
             }
         }
 
@@ -54,16 +54,16 @@ namespace Intel.SBA.Utils
             bool searchInWow6432,
             ref string fieldValue)
         {
-            RegistryKey localMachineKey = (searchInWow6432 == true) ? root.OpenSubKey(RegistryInstallLocation6432Node) : root.OpenSubKey(RegistryInstallLocation);
+            RegistryKey uninstallKey = searchInWow6432 ? root.OpenSubKey(RegistryInstallLocation6432Node) : root.OpenSubKey(RegistryInstallLocation);
             bool fieldNameEmpty = string.IsNullOrEmpty(fieldName);
 
-            if (localMachineKey != null)
+            if (uninstallKey != null)
             {
-                foreach (string tempKeyName in localMachineKey.GetSubKeyNames())
+                foreach (string subKeyName in uninstallKey.GetSubKeyNames())
                 {
                     // With an empty keyName, every subkey matches, so the first subkey is
                     // returned.
-                    if (NameMatch(keyName, tempKeyName, checkContainString))
+                    if (NameMatch(keyName, subKeyName, checkContainString))
                     {
                         if (fieldNameEmpty)
                         {
@@ -71,7 +71,7 @@ namespace Intel.SBA.Utils
                         }
                         else
                         {
-                            using (RegistryKey subKey = localMachineKey.OpenSubKey(tempKeyName))
+                            using (RegistryKey subKey = uninstallKey.OpenSubKey(subKeyName))
                             {
                                 var regValue = (string)subKey.GetValue(fieldName);
                                 // The caller's fieldValue is used as the pattern to match against,
@@ -88,7 +88,7 @@ namespace Intel.SBA.Utils
 
                 // If no subkey matched, the value is read from the Uninstall key itself; with an
                 // empty fieldValue, any non-null value counts as a hit.
-                string keyValue = (string) localMachineKey.GetValue(fieldName);
+                string keyValue = (string) uninstallKey.GetValue(fieldName);
                 if (NameMatch(fieldValue, keyValue, checkContainString))
                 {
                     fieldValue = keyValue;
@@ -103,20 +103,20 @@ namespace Intel.SBA.Utils
         /// Rule: null candidate means no match; an empty pattern matches everything; otherwise the
         /// check is equality or a case-sensitive contains.
         /// </summary>
-        private static bool NameMatch(string keyName, string tempKeyName, bool checkContainString)
+        private static bool NameMatch(string pattern, string candidate, bool checkContainString)
         {
-            if (tempKeyName == null)
+            if (candidate == null)
             {
                 return false;
             }
 
-            if (!StringUtils.IsNullOrEmpty(keyName))
+            if (!StringUtils.IsNullOrEmpty(pattern))
             {
-                if (!checkContainString && keyName == tempKeyName)
+                if (!checkContainString && pattern == candidate)
                 {
 
                 }                   // exact match
-                else if (checkContainString && (tempKeyName.Contains(keyName)))
+                else if (checkContainString && (candidate.Contains(pattern)))
                 {
 
                 }
@@ -138,10 +138,10 @@ namespace Intel.SBA.Utils
                     return;
                 }
 
-                string uninstallLocation = HLocalMachinePrefix + (inWow6432Node == true ? RegistryInstallLocation6432Node : RegistryInstallLocation);
+                string uninstallLocation = HLocalMachinePrefix + (inWow6432Node ? RegistryInstallLocation6432Node : RegistryInstallLocation);
                 // Writes UTF-16 text, the encoding .reg files use under this header. An exception
                 // is swallowed, and the writer is closed on the way out.
-                using (StreamWriter regFile = new StreamWriter(@targetPath, false, Encoding.Unicode))
+                using (StreamWriter regFile = new StreamWriter(targetPath, false, Encoding.Unicode))
                 {
                     regFile.WriteLine(RegEditVersion);
                     regFile.WriteLine();
