@@ -66,8 +66,8 @@ namespace Intel.SBA.Utils
         {
             updateStatus = SbaUpdateStatus.NoUpdateAvaliable;
             Int32 status = (Int32)CommandStatus.Error;
-            Int32 updateStatus1 = 0;
-            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, IntPtr.Zero, out updateStatus1)) != (Int32)CommandStatus.OK)
+            Int32 nativeUpdateStatus = 0;
+            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, IntPtr.Zero, out nativeUpdateStatus)) != (Int32)CommandStatus.OK)
             {
                 NativeMethods.RMM_CleanupUpdate(sessionId);
             }
@@ -75,7 +75,7 @@ namespace Intel.SBA.Utils
             {
                 // The native integer is cast directly, so it must follow the member order of
                 // SbaUpdateStatus.
-                updateStatus = (SbaUpdateStatus)updateStatus1;
+                updateStatus = (SbaUpdateStatus)nativeUpdateStatus;
                 NativeMethods.RMM_CleanupUpdate(sessionId);
             }
 
@@ -100,14 +100,14 @@ namespace Intel.SBA.Utils
                 return status;
             }
 
-            Int32 updateStatus1 = 0;
-            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, System.IntPtr.Zero, out updateStatus1)) != (Int32)CommandStatus.OK)
+            Int32 nativeUpdateStatus = 0;
+            if ((status = NativeMethods.RMM_GetUpdateStatus(sessionId, System.IntPtr.Zero, out nativeUpdateStatus)) != (Int32)CommandStatus.OK)
             {
                 NativeMethods.RMM_CleanupUpdate(sessionId);
                 return status;
             }
 
-            updateStatus = (SbaUpdateStatus)updateStatus1;
+            updateStatus = (SbaUpdateStatus)nativeUpdateStatus;
 
             // While a download is in progress, the session is left open, so the caller must call
             // Cleanup or InstallUpdate later.
@@ -122,7 +122,7 @@ namespace Intel.SBA.Utils
         public Int32 InstallUpdate(IntPtr sessionId)
         {
             // The session is cleaned up after launch whether or not it succeeded.
-            Int32 status = (Int32)NativeMethods.RMM_LaunchInstall(sessionId);
+            Int32 status = NativeMethods.RMM_LaunchInstall(sessionId);
             NativeMethods.RMM_CleanupUpdate(sessionId);
             return status;
         }
