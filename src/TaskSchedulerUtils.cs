@@ -50,8 +50,7 @@ namespace Intel.SBA.Utils
         {
             try
             {
-                ITaskFolder itf = GetTaskFolder(taskData.TaskFolderPath);
-                IRegisteredTask task = itf.GetTask(taskData.TaskName);
+                GetTaskFolder(taskData.TaskFolderPath).GetTask(taskData.TaskName);
             }
             catch
             {
@@ -91,7 +90,7 @@ namespace Intel.SBA.Utils
                 task.RegistrationInfo.Description = string.Format(LocalizedMessages.GetMessage(MessagesId.HealthCenterTaskSchedulerTasksDescription), taskData.ProductName);
 
                 //Schedule the trigger
-                DateTime dt = (DateTime.Now.AddDays(taskData.FirstRunDelayDays));
+                DateTime dt = DateTime.Now.AddDays(taskData.FirstRunDelayDays);
                 string time = dt.ToString(TaskSchedulerDateTimeFormat, CultureInfo.InvariantCulture);
                 IDailyTrigger daily = task.Triggers.Create(_TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY) as IDailyTrigger;
                 SbaLogger.Instance.Verbose("Start date in  " + taskData.FirstRunDelayDays + " days is at " + time);
