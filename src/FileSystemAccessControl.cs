@@ -230,9 +230,9 @@ namespace Intel.SBA.Utils
 
             // clear acl to all folders in the folder
             var directoryInfos = directoryInfo.GetDirectories();
-            foreach (var directoryInfo1 in directoryInfos)
+            foreach (var subDirectoryInfo in directoryInfos)
             {
-                ClearFolderAcls(directoryInfo1);
+                ClearFolderAcls(subDirectoryInfo);
             }
 
             // clear acl to all files in the folder
