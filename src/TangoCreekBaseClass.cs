@@ -38,7 +38,7 @@ namespace Intel.SBA.Utils
             /// </summary>
             public static string GetMachineLocation()
             {
-                return (NativeMethods.GetUserGeoID(GeoClass.Nation)).ToString(CultureInfo.InvariantCulture);
+                return NativeMethods.GetUserGeoID(GeoClass.Nation).ToString(CultureInfo.InvariantCulture);
             }
 
             #endregion

@@ -27,9 +27,9 @@ namespace Intel.SBA.Utils
         /// </summary>
         const int GuidLength = 36;
 
-        const string TestEnviroment = "https://stg1sgateway.telemetry.example/datacollection/v1/";
-        const string PreProductionEnviroment = "https://ecv1sgateway.telemetry.example/datacollection/v1/";
-        const string ProductionEnviroment = "https://servicegateway.telemetry.example/datacollection/v1/";
+        const string TestEnvironment = "https://stg1sgateway.telemetry.example/datacollection/v1/";
+        const string PreProductionEnvironment = "https://ecv1sgateway.telemetry.example/datacollection/v1/";
+        const string ProductionEnvironment = "https://servicegateway.telemetry.example/datacollection/v1/";
 
         #endregion
 

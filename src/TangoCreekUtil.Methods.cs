@@ -183,14 +183,14 @@ namespace Intel.SBA.Utils
                     {
                         // This platform always posts to the pre-production gateway, whatever
                         // Conditions says.
-                        uri.Append(PreProductionEnviroment);
+                        uri.Append(PreProductionEnvironment);
                         uri.Append(DeviceId);
                         uri.Append("/events?domainid=");
                         uri.Append(SbaDomainId);
                     }
                     else
                     {
-                        uri.Append(Conditions.IsPreProduction ? PreProductionEnviroment : ProductionEnviroment);
+                        uri.Append(Conditions.IsPreProduction ? PreProductionEnvironment : ProductionEnvironment);
                         uri.Append(DeviceId);
                         uri.Append("/events?domainid=");
                         uri.Append(SbaDomainId);
